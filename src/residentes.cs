@@ -50,10 +50,9 @@ namespace importa
                     this.idcasa = Convert.ToInt32(dt.Rows[0]["idcasa"].ToString());
                     this.placa = dt.Rows[0]["placa"].ToString();
                     this.obs = dt.Rows[0]["obs"].ToString();
-                    // Keeps ten characters starting at index 1, so the first character of the
-                    // stored text is dropped; a shorter value throws and leaves the remaining
-                    // fields at their cleared defaults.
-                    this.f_alta = dt.Rows[0]["f_alta"].ToString().Substring(1, 10);
+                    // Keeps the first ten characters, the date; a shorter value throws and leaves
+                    // the remaining fields at their cleared defaults.
+                    this.f_alta = dt.Rows[0]["f_alta"].ToString().Substring(0, 10);
                     this.picol = Convert.ToInt16(dt.Rows[0]["picol"].ToString());
                     this.idfoto = Convert.ToInt32(dt.Rows[0]["idfoto"].ToString());
                     this.muestra = Convert.ToInt16(dt.Rows[0]["muestra"].ToString());
@@ -186,9 +185,8 @@ namespace importa
         {
             DataTable dts = new DataTable();
             string cta;
-            // Converts before the length check, so an empty or non-numeric string throws here
-            // instead of returning false.
-            int ltage = Convert.ToInt32(ltag);
+            // An empty string gives false; a non-numeric one throws.
+            int ltage = ltag.Length > 0 ? Convert.ToInt32(ltag) : 0;
             if (ltag.Length > 0 && ltage > 0)
             {
                 // Excluding this resident's own id lets a record be saved again with its current
@@ -244,9 +242,9 @@ namespace importa
                 // int.MaxValue throws and is caught below.
                 long id = Convert.ToInt32(command.ExecuteScalar());
                 tran.Commit();
-                // The returned id is stored in idcasa, not idresidente, and idcasa is what the
-                // method returns, including after a caught failure.
-                this.idcasa = id;
+                // The returned id is stored in idresidente, which is what the method returns,
+                // including after a caught failure.
+                this.idresidente = id;
                 this.CloseConn();
             }
             catch (Exception ex)
@@ -254,7 +252,7 @@ namespace importa
                 string m = ex.ToString();
                 CloseConn();
             }
-            return idcasa;
+            return idresidente;
         }
 
         public void elimina()
@@ -270,10 +268,10 @@ namespace importa
                 command.CommandType = CommandType.Text;
 
                 // A DELETE returns no rows, so ExecuteScalar yields null and Convert gives 0,
-                // which is then written into idcasa.
+                // which leaves the object unsaved.
                 long id = Convert.ToInt32(command.ExecuteScalar());
                 tran.Commit();
-                this.idcasa = id;
+                this.idresidente = id;
                 this.CloseConn();
             }
             catch (Exception ex)
