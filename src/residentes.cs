@@ -50,8 +50,8 @@ namespace importa
                     this.idcasa = Convert.ToInt32(dt.Rows[0]["idcasa"].ToString());
                     this.placa = dt.Rows[0]["placa"].ToString();
                     this.obs = dt.Rows[0]["obs"].ToString();
-                    // Keeps the first ten characters, the date; a shorter value throws and leaves
-                    // the remaining fields at their cleared defaults.
+                    // Keeps the first ten characters, the date; a shorter value throws, and the
+                    // catch below clears every field.
                     this.f_alta = dt.Rows[0]["f_alta"].ToString().Substring(0, 10);
                     this.picol = Convert.ToInt16(dt.Rows[0]["picol"].ToString());
                     this.idfoto = Convert.ToInt32(dt.Rows[0]["idfoto"].ToString());
@@ -63,6 +63,7 @@ namespace importa
             catch (Exception ez)
             {
                 string cx = ez.ToString();
+                limpea();
             }
 
         }
@@ -185,8 +186,9 @@ namespace importa
         {
             DataTable dts = new DataTable();
             string cta;
-            // An empty string gives false; a non-numeric one throws.
-            int ltage = ltag.Length > 0 ? Convert.ToInt32(ltag) : 0;
+            // An empty or non-numeric string gives false.
+            int ltage;
+            int.TryParse(ltag, out ltage);
             if (ltag.Length > 0 && ltage > 0)
             {
                 // Excluding this resident's own id lets a record be saved again with its current
@@ -242,8 +244,8 @@ namespace importa
                 // int.MaxValue throws and is caught below.
                 long id = Convert.ToInt32(command.ExecuteScalar());
                 tran.Commit();
-                // The returned id is stored in idresidente, which is what the method returns,
-                // including after a caught failure.
+                // The returned id is stored in idresidente, which is what the method returns; a
+                // caught failure returns 0.
                 this.idresidente = id;
                 this.CloseConn();
             }
@@ -251,6 +253,7 @@ namespace importa
             {
                 string m = ex.ToString();
                 CloseConn();
+                return 0;
             }
             return idresidente;
         }

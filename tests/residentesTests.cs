@@ -43,6 +43,10 @@ namespace importa.Tests
             Assert.Equal(11, r.idcasa);
             Assert.Equal(fecha.ToShortDateString(), r.f_alta);
             Assert.Equal(111, r.passw);
+
+            // A row whose columns are null fails to load: nothing is kept, not part of it.
+            long vacio = (long)Sql("insert into residentes (nombre) values ($1) returning idresidente", "CARLA VACIA");
+            Assert.Equal(0, new residentes(vacio).idresidente);
         }
 
         [Fact]
@@ -61,6 +65,13 @@ namespace importa.Tests
             Assert.Equal(1L, Sql("select count(*) from residentes where idcasa = 3"));
 
             Assert.Equal(0, new residentes { nombre = "ana" }.graba());
+
+            // A save that fails, here with the database out of reach, returns 0 and not the id.
+            string db = Environment.GetEnvironmentVariable("IMPORTA_DB");
+            Environment.SetEnvironmentVariable("IMPORTA_DB", "Host=127.0.0.1;Port=1;Username=postgres");
+            try { Assert.Equal(0, r.graba()); }
+            finally { Environment.SetEnvironmentVariable("IMPORTA_DB", db); }
+            Assert.Equal(id, r.idresidente);
         }
 
         [Fact]
@@ -138,6 +149,7 @@ namespace importa.Tests
             Assert.True(r.TagDuplicado("8002"));
             Assert.False(r.TagDuplicado("8004"));
             Assert.False(r.TagDuplicado(""));
+            Assert.False(r.TagDuplicado("80a"));
         }
 
         [Fact]
