@@ -226,18 +226,18 @@ namespace importa
                 var command = new NpgsqlCommand("spresidente_graba", conn);
                 command.CommandType = CommandType.StoredProcedure;
 
-                command.Parameters.Add("widresidente", NpgsqlDbType.Bigint).Value = (long)this.idresidente;
-                command.Parameters.Add("wnombre", NpgsqlDbType.Text).Value = (string)this.nombre.ToUpper();
-                command.Parameters.Add("widcasa", NpgsqlDbType.Bigint).Value = (long)this.idcasa;
-                command.Parameters.Add("wauto", NpgsqlDbType.Text).Value = (string)this.auto.ToUpper();
-                command.Parameters.Add("wplaca", NpgsqlDbType.Text).Value = (string)this.placa.ToUpper();
-                command.Parameters.Add("wpicol", NpgsqlDbType.Smallint).Value = (short)this.picol;
-                command.Parameters.Add("widfoto", NpgsqlDbType.Integer).Value = (int)this.idfoto;
-                command.Parameters.Add("wobs", NpgsqlDbType.Text).Value = (string)this.obs.ToUpper();
-                command.Parameters.Add("wmuestra", NpgsqlDbType.Smallint).Value = (short)this.muestra;
-                command.Parameters.Add("wpassw", NpgsqlDbType.Integer).Value = (int)this.passw;
-                command.Parameters.Add("widusuario", NpgsqlDbType.Bigint).Value = (int)0;
-                command.Parameters.Add("wcasetalog", NpgsqlDbType.Integer).Value = (int)0;
+                command.Parameters.Add("widresidente", NpgsqlDbType.Bigint).Value = this.idresidente;
+                command.Parameters.Add("wnombre", NpgsqlDbType.Text).Value = this.nombre.ToUpper();
+                command.Parameters.Add("widcasa", NpgsqlDbType.Bigint).Value = this.idcasa;
+                command.Parameters.Add("wauto", NpgsqlDbType.Text).Value = this.auto.ToUpper();
+                command.Parameters.Add("wplaca", NpgsqlDbType.Text).Value = this.placa.ToUpper();
+                command.Parameters.Add("wpicol", NpgsqlDbType.Smallint).Value = this.picol;
+                command.Parameters.Add("widfoto", NpgsqlDbType.Integer).Value = this.idfoto;
+                command.Parameters.Add("wobs", NpgsqlDbType.Text).Value = this.obs.ToUpper();
+                command.Parameters.Add("wmuestra", NpgsqlDbType.Smallint).Value = this.muestra;
+                command.Parameters.Add("wpassw", NpgsqlDbType.Integer).Value = this.passw;
+                command.Parameters.Add("widusuario", NpgsqlDbType.Bigint).Value = 0;
+                command.Parameters.Add("wcasetalog", NpgsqlDbType.Integer).Value = 0;
 
 
                 // The procedure's scalar result is converted through Int32, so an id above
